@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// Plays the "NotBuy" state on the Animator attached to this object.
+/// </summary>
+public class PopupAnim : MonoBehaviour {
+
+  private Animator animator;
+
+  public PopupAnim() {
+  }
+
+  void Start () {
+    this.animator = this.GetComponent<Animator>();
+  }
+
+  public void NotBuyAnim () {
+    this.animator.Play("NotBuy");
+  }
+}

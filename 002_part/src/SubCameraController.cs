@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class SubCameraController : MonoBehaviour {
+
+  public GameObject mainCamera;
+
+  public SubCameraController () {
+  }
+  
+  void Start () {
+  }
+  
+  /// <summary>
+  /// Copies only position, not rotation, from the main camera each frame; does nothing until
+  /// mainCamera is assigned.
+  /// </summary>
+  void Update () {
+    if(this.mainCamera == null) return;
+    this.transform.position = this.mainCamera.transform.position;
+  }
+}

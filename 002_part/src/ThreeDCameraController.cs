@@ -1,0 +1,23 @@
+using UnityEngine;
+
+public class ThreeDCameraController : MonoBehaviour {
+  
+  private Camera cam;
+
+  public ThreeDCameraController () {
+  }
+  
+  void Start () {
+    this.cam = this.GetComponent<Camera>();
+  }
+  
+  void Update () {
+    // The 3D camera is hidden while any transition or story animation flag is set and re-enabled
+    // once all are cleared.
+    if(GoodPlaceFramework.App.isNextStageAnim || GoodPlaceFramework.App.isRetryStageAnim || GoodPlaceFramework.App.isStoryModeAnim || GoodPlaceFramework.App.isClearAnim || GoodPlaceFramework.App.isGameOverAnim || GoodPlaceFramework.App.isStageStartAnim) {
+      this.cam.enabled = false;
+    }else{
+      this.cam.enabled = true;
+    }
+  }
+}
