@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using GoodPlaceFramework;
+using SylaRiaFramework;
 
 /// <summary>
 /// Purchase window; network requests are queued and handled one at a time from Update, in the order

@@ -14,7 +14,7 @@ public class ThreeDCameraController : MonoBehaviour {
   void Update () {
     // The 3D camera is hidden while any transition or story animation flag is set and re-enabled
     // once all are cleared.
-    if(GoodPlaceFramework.App.isNextStageAnim || GoodPlaceFramework.App.isRetryStageAnim || GoodPlaceFramework.App.isStoryModeAnim || GoodPlaceFramework.App.isClearAnim || GoodPlaceFramework.App.isGameOverAnim || GoodPlaceFramework.App.isStageStartAnim) {
+    if(SylaRiaFramework.App.isNextStageAnim || SylaRiaFramework.App.isRetryStageAnim || SylaRiaFramework.App.isStoryModeAnim || SylaRiaFramework.App.isClearAnim || SylaRiaFramework.App.isGameOverAnim || SylaRiaFramework.App.isStageStartAnim) {
       this.cam.enabled = false;
     }else{
       this.cam.enabled = true;

@@ -14,8 +14,8 @@ public class TutorialPopup : MonoBehaviour {
       CaptureScreenShotManager.instance.CaptureScreenShot();
     }
     // Closing during story mode also ends the story before the popup is destroyed.
-    if(GoodPlaceFramework.App.isStoryModeAnim) StoryController.instance.StoryEnd();
+    if(SylaRiaFramework.App.isStoryModeAnim) StoryController.instance.StoryEnd();
     Debug.Log("閉じるよ");
-    GameObject.Destroy(GoodPlaceFramework.App.nowPopupObj);
+    GameObject.Destroy(SylaRiaFramework.App.nowPopupObj);
   }
 }
