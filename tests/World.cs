@@ -23,12 +23,18 @@ static class World
 
   public static void Fresh()
   {
+    Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
+    Environment.SetEnvironmentVariable("GAME_DEVICE_ID", null);
+    Relaunch();
+  }
+
+  /// <summary>A new launch on the same device: the data folder stays.</summary>
+  public static void Relaunch()
+  {
     Host.Reset();
     foreach (var (field, value) in start)
       field.SetValue(null, value is IEnumerable && !(value is string) && !field.FieldType.IsArray ? Activator.CreateInstance(value.GetType()) : value);
     Environment.SetEnvironmentVariable("GAME_SERVER", server.Url);
-    Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
-    Environment.SetEnvironmentVariable("GAME_DEVICE_ID", null);
     Scenes.Register();
   }
 
