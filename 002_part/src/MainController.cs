@@ -46,6 +46,7 @@ public class MainController : MonoBehaviour
     switch (action)
     {
       case "Tap":
+        if (App.isStoryModeAnim) App.isMesBoxClick = true;
         break;
     }
   }
