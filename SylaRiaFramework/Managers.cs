@@ -105,10 +105,10 @@ namespace SylaRiaFramework
 
     IEnumerator Fetch(string url, string file, float timeoutSeconds)
     {
-      float limit = Time.realtimeSinceStartup + timeoutSeconds;
+      var clock = System.Diagnostics.Stopwatch.StartNew();
       using (WWW www = new WWW(url))
       {
-        while (!www.isDone && Time.realtimeSinceStartup < limit)
+        while (!www.isDone && clock.Elapsed.TotalSeconds < timeoutSeconds)
         {
           progress = www.progress;
           yield return null;
