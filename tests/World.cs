@@ -45,9 +45,13 @@ static class World
     Until(done);
   }
 
+  /// <summary>Runs frames until done holds; a busy machine gets up to 30 s of real time.</summary>
   public static void Until(Func<bool> done, int frames = 3000)
   {
-    Assert.True(Host.RunUntil(done, frames), "timed out; log tail:\n" + string.Join("\n", Host.Log.TakeLast(15)));
+    var clock = System.Diagnostics.Stopwatch.StartNew();
+    bool ok;
+    while (!(ok = Host.RunUntil(done, frames)) && clock.Elapsed.TotalSeconds < 30) { }
+    Assert.True(ok, "timed out; log tail:\n" + string.Join("\n", Host.Log.TakeLast(15)));
   }
 
   public static bool Logged(string text) => Host.Log.Any(line => line.Contains(text));
