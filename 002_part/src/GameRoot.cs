@@ -447,9 +447,9 @@ public class GameRoot : MonoBehaviour
       {
         App.selectStoryID = 0;
       }
-      // On the last or next-to-last row the stage wraps to 0 and the loop count rises; the +1
-      // below then makes it stage 1.
-      if (App.stage >= App.stagedata.GetLength(0) - 1)
+      // After the last row the stage wraps to 0 and the loop count rises; the +1 below then makes
+      // it stage 1.
+      if (App.stage >= App.stagedata.GetLength(0))
       {
         Debug.Log("Loop");
         App.stage = 0;
