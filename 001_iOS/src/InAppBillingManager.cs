@@ -78,7 +78,7 @@ public class InAppBillingManager  : MonoBehaviour
 		WaitIn ("購入情報取得中...");
 		Debug.Log ("OnBuy:" + itemID);
 
-		if (Server.GetBind("noah_id_delay_check") == "1") {
+		if (_isInitialized && Server.GetBind("noah_id_delay_check") == "1") {//itemInfo is empty until billing is ready
 			if (GetReward("noah_code", itemInfo[itemID].reward) != String.Empty) {
 				if (AD_NoahManager.instance.GetNoahID () == null) {
 					DialogManager.instance.ShowSubmitDialog(Server.GetBind("noah_id_delay_dialog"), (res) => {
