@@ -447,7 +447,7 @@ public class GameRoot : MonoBehaviour
       {
         App.selectStoryID = 0;
       }
-      // After the last row the stage wraps to 0 and the loop count rises; the +1 below then makes
+      // On the last row the stage wraps to 0 and the loop count rises; the +1 below then makes
       // it stage 1.
       if (App.stage >= App.stagedata.GetLength(0))
       {
