@@ -13,6 +13,8 @@ using Xunit;
 // folder and device id, and the server stand-in on loopback.
 static class World
 {
+  // The server stand-in shares this process's thread pool: spare threads keep its blocking reads from starving the game's requests.
+  static readonly bool pool = System.Threading.ThreadPool.SetMinThreads(32, 32);
   static readonly StandInServer server = StandInServer.Start(0);
   static readonly (FieldInfo field, object value)[] start = new[] { typeof(App).Assembly, typeof(AdManager).Assembly }
     .SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters)
