@@ -10,7 +10,6 @@ public class PurchaseTests
 {
   static InAppBillingManager B => InAppBillingManager.instance;
   static GameObject Ind => IndicatorManager.instance.indicator;
-  static string T(string p) => GameObject.Find(p)?.GetComponent<Text>().text;
   static bool Ready => World.Logged("Successed Did App Received") && !Ind.activeSelf;
   static void Title() { World.Fresh(); World.Load("Title", () => Ready && GameObject.Find("Bt_Item_4")); }
   static void Send(string m, string a = null) => Host.Send("IABPopup", m, a);
@@ -83,19 +82,19 @@ public class PurchaseTests
   public void PurchaseWindowBuysFromSelectPopupAndShowsHistory()
   {
     Title();
-    Assert.Equal(("History", "480 yen/month", null), (T("Bt_History/Text"), T("Contents_Menu/Bt_Item_2/Text_Cost"), T("Contents_Menu/Bt_Item_5/Text_Cost")));
+    Assert.Equal(("History", "480 yen/month", null), (World.TextOf("Bt_History/Text"), World.TextOf("Contents_Menu/Bt_Item_2/Text_Cost"), World.TextOf("Contents_Menu/Bt_Item_5/Text_Cost")));
     Send("Action_OpenUsageStatus");
-    Assert.Equal("No active rewards\n", T("Item_Detail_Popup/Text_Detail"));
+    Assert.Equal("No active rewards\n", World.TextOf("Item_Detail_Popup/Text_Detail"));
     Send("Action_OpenItemDetail", "Bt_Item_3/Bt_Detail");
-    Assert.Equal("Special Pack", T("Item_Detail_Popup/Text_Title"));
+    Assert.Equal("Special Pack", World.TextOf("Item_Detail_Popup/Text_Title"));
     Send("Action_OpenSelectPopup", "Bt_Item_2/Bt_Buy");
-    Assert.Equal("Charged to your store account.\nPasses renew monthly.", T("SelectPopup/Text_Annotation"));
+    Assert.Equal("Charged to your store account.\nPasses renew monthly.", World.TextOf("SelectPopup/Text_Annotation"));
     Pay(() => Send("Action_Buy", "SelectPopup/Bt_Item_2"));
     Send("Action_OpenUsageStatus");
-    Assert.Equal("No ads\nEXP x2\nTap x2\nAuto tap\n", T("Item_Detail_Popup/Text_Detail"));
+    Assert.Equal("No ads\nEXP x2\nTap x2\nAuto tap\n", World.TextOf("Item_Detail_Popup/Text_Detail"));
     Send("Action_OpenHistory");
-    World.Until(() => T("Contents_History/Bt_Item_1/Text_Title") == "Monthly Pass");
-    Assert.Matches(@"^継続中\n\d{4}-\d\d-\d\d\n\d\d:\d\d:\d\d$", T("Contents_History/Bt_Item_1/Text_Status"));
+    World.Until(() => World.TextOf("Contents_History/Bt_Item_1/Text_Title") == "Monthly Pass");
+    Assert.Matches(@"^継続中\n\d{4}-\d\d-\d\d\n\d\d:\d\d:\d\d$", World.TextOf("Contents_History/Bt_Item_1/Text_Status"));
   }
 
   [Fact] // History status by history_level 0 and 2, the disp pages, close giving back the window before, ikinari change plus a tap.
@@ -106,7 +105,7 @@ public class PurchaseTests
     foreach (var (lv, st) in new[] { ("0", ""), ("2", "20000") })
     {
       cfg["history_level"] = lv; Send("Action_OpenHistory");
-      World.Until(() => T("Contents_History/Bt_Item_1/Text_Status") == st);
+      World.Until(() => World.TextOf("Contents_History/Bt_Item_1/Text_Status") == st);
     }
     var wv = Object.FindObjectsOfType<WebViewUtil>()[0];
     foreach (var (m, u) in new[] { ("Action_Disp1", "disp_menu"), ("Action_Disp2", "disp_2"), ("Action_Disp3", "disp_3") })

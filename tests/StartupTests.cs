@@ -10,7 +10,6 @@ using Xunit;
 public class StartupTests
 {
   static string Save => Path.Combine(World.Data, "savedata.txt");
-  static string TextOf(string path) => GameObject.Find(path).GetComponent<Text>().text;
   static bool Shown(string path) => GameObject.Find(path) != null;
   static StringWriter Requests() { var w = new StringWriter(); Console.SetOut(w); return w; }
   static int Count(StringWriter w, string pattern) => Regex.Matches(w.ToString(), pattern).Count;
@@ -48,7 +47,7 @@ public class StartupTests
       PlayerPrefs.DeleteKey("gp");
       World.Relaunch();
       World.Load("Title", () => Shown("ManagerManager/DialogManager/Dialog"));
-      Assert.StartsWith("\nInvalid save data", TextOf("Dialog/Message"));
+      Assert.StartsWith("\nInvalid save data", World.TextOf("Dialog/Message"));
       Assert.False(Shown("Dialog/Button_Yes") || Shown("Dialog/Button_No"));
       Host.Send("DialogManager", button);
       Assert.True(Host.quit);
@@ -78,7 +77,7 @@ public class StartupTests
     Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:9");
     World.Load("Title", () => Shown("Dialog"));
     Host.Frames(20);
-    Assert.Equal("Could not connect to the server.", TextOf("Dialog/Message"));
+    Assert.Equal("Could not connect to the server.", World.TextOf("Dialog/Message"));
     Assert.False(File.Exists(Save));
   }
 
@@ -91,14 +90,14 @@ public class StartupTests
     foreach (var zip in new[] { "se", "icon", "item_popup" })
       Assert.True(File.Exists($"{World.Data}/{zip}/{zip}.txt"));
     Assert.Equal(9, Count(log, @"zip\.\d 200"));
-    Assert.Equal("3/3", TextOf("ShowDownloadZIP"));
+    Assert.Equal("3/3", World.TextOf("ShowDownloadZIP"));
 
     World.Relaunch();
     log.GetStringBuilder().Clear();
     Play(() => Home("HomeScene"));
     Assert.Equal(3, Count(log, "slice.txt 200"));
     Assert.Equal(0, Count(log, @"zip\.\d"));
-    Assert.Equal("", TextOf("ShowDownloadZIP"));
+    Assert.Equal("", World.TextOf("ShowDownloadZIP"));
 
     App.isLoadingAnim = true;
     ServerManager.instance.progress = .5f;

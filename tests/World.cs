@@ -56,5 +56,7 @@ static class World
     Assert.True(ok, "timed out; log tail:\n" + string.Join("\n", Host.Log.TakeLast(15)));
   }
 
+  public static string TextOf(string path) => GameObject.Find(path)?.GetComponent<UnityEngine.UI.Text>().text;
+
   public static bool Logged(string text) => Host.Log.Any(line => line.Contains(text));
 }
