@@ -47,6 +47,14 @@ public class InputTests
     im.OnButtonOn = g => { ev.Add("on " + g.name); front.transform.position = new Vector3(300, 0, 1); };
     Host.Tap(330, 588);
     Assert.Equal(new[] { "down front", "on front", "off" }, ev);
+
+    // Listed after the back box and in front only through its parent's z: it alone gets the press.
+    ev.Clear(); im.OnButtonOn = g => ev.Add("on " + g.name);
+    var parent = new GameObject("parent");
+    parent.transform.position = new Vector3(0, 0, -10);
+    Box("child", 10, 20, -2, 40).transform.SetParent(parent.transform);
+    Host.Tap(330, 588);
+    Assert.Equal(new[] { "down child", "on child", "off", "up child" }, ev);
   }
 
   [Fact]

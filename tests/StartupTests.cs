@@ -16,6 +16,7 @@ public class StartupTests
   static void Title() => World.Load("Title", () => Server.bind != null && User.savedata.ContainsKey("check_data"));
   static void Play(Func<bool> done) { Title(); World.Load("Main", done); }
   static bool Home(string scene) => !App.isLoadingAnim && App.sceneName == scene;
+  static string Pass() => (string)typeof(SaveDataCheckManager).GetField("pass", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(SaveDataCheckManager.instance);
   static bool Checked() => !SaveDataCheckManager.instance && Host.Log.Any(l => Regex.IsMatch(l, "^ID[3-6]$"));
 
   [Fact]
@@ -27,14 +28,23 @@ public class StartupTests
     Assert.True(long.TryParse(PlayerPrefs.GetString("gp"), out _));
     Assert.Equal("{\"check_data\":\"1\"}", File.ReadAllText(Save));
     Assert.Equal(0, Count(log, "login.php"));
+    var pass = Pass();
     for (int launch = 1; launch <= 2; launch++)
     {
       World.Relaunch();
       World.Load("Title", Checked);
+      Assert.Equal(pass, Pass());
       Assert.Equal(launch, Count(log, "POST /sylaria/login.php 200"));
       Assert.Equal(1, Count(log, "POST /sylaria/register.php 200"));
       Assert.False(Shown("Dialog"));
     }
+
+    // Another install on the same device logs in with a password of its own.
+    var id = SystemInfo.deviceUniqueIdentifier;
+    World.Fresh();
+    Environment.SetEnvironmentVariable("GAME_DEVICE_ID", id);
+    Title();
+    Assert.NotEqual(pass, Pass());
   }
 
   [Fact]

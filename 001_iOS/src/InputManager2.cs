@@ -43,16 +43,16 @@ public class InputManager2 : MonoBehaviour {
 			for (int i = 0; i < hits.Length; i++) {
 				if (hits[i]) {
 					if (obj != null) {
-						if (obj.transform.position.z <= hits [i].transform.localPosition.z) {
+						if (obj.transform.position.z <= hits [i].transform.position.z) {
 							continue;
 						}
 					}
 					obj = hits [i].collider.gameObject;
-					if (obj) {
-						if (OnButtonDown != null) {
-							OnButtonDown (obj);
-						}
-					}
+				}
+			}
+			if (obj) {
+				if (OnButtonDown != null) {
+					OnButtonDown (obj);
 				}
 			}
 

@@ -41,7 +41,12 @@ public class SaveDataCheckManager : MonoBehaviour
             DontDestroyOnLoad(gameObject);
 
             uid = SystemInfo.deviceUniqueIdentifier;
-            pass = AES.EncryptRJ256(uid);
+            // A random password made once per install and kept, so knowing the device id is not enough to log in.
+            if (!PlayerPrefs.HasKey("pass"))
+            {
+                PlayerPrefs.SetString("pass", System.Guid.NewGuid().ToString("N"));
+            }
+            pass = PlayerPrefs.GetString("pass");
 
             // Fills the {0} placeholder once; a second run of this line would find no placeholder
             // and leave the path unchanged.
