@@ -195,13 +195,12 @@ public class StoryController : MonoBehaviour {
 
     private Quaternion StringToQuaternion(string str)
     {
-        // Missing components default to 0, not to identity, so a partial value such as "0,0,0"
-        // gives an all-zero quaternion.
+        // Missing x, y and z default to 0 and a missing w to 1, so "0,0,0" gives the identity.
         if (str == String.Empty) { return Quaternion.identity; }
 
         string[] a = str.Split(",".ToCharArray()[0]);
 
-        float x = 0, y = 0, z = 0, w = 0;
+        float x = 0, y = 0, z = 0, w = 1;
         if (a.Length >= 1)
         { float.TryParse(a[0], out x); }
         if (a.Length >= 2)
@@ -218,13 +217,12 @@ public class StoryController : MonoBehaviour {
 
     private Color StringToColor(string str)
     {
-        // Missing channels become 0, so "1,0,0" gives red with alpha 0 and the image is fully
-        // transparent.
+        // Missing colour channels become 0 and a missing alpha 1, so "1,0,0" gives opaque red.
         if (str == String.Empty) { return Color.white; }
 
         string[] a = str.Split(",".ToCharArray()[0]);
 
-        float r = 0, g = 0, b = 0, a1 = 0;
+        float r = 0, g = 0, b = 0, a1 = 1;
         if (a.Length >= 1)
         { float.TryParse(a[0], out r); }
         if (a.Length >= 2)
@@ -505,9 +503,8 @@ public class StoryController : MonoBehaviour {
     /// </summary>
     private void Singleton()
     {
-        // Only destroys when this same object is already the instance; a second StoryController
-        // replaces the first.
-        if (instance == this)
+        // A second StoryController destroys itself and the first stays the instance.
+        if (instance != null && instance != this)
         {
             Destroy(gameObject);
         }
