@@ -46,7 +46,7 @@ public class ClearTests
     Assert.Equal((4L, 4L, 0), (App.stage, App.floor, App.loopcnt));
   }
 
-  // Stage 4's story is taken out so its clear moves straight on.
+  // Stage 4's story is taken out so its clear moves straight on; on the last stage negative feedback or a story keeps it.
   [Fact]
   public void NextToLastStageGoesOnToLastAndLastWrapsToStageOne()
   {
@@ -57,6 +57,13 @@ public class ClearTests
     Assert.Equal((5L, 8L, 0, 1000.0), (App.stage, App.floor, App.loopcnt, App.EnemyMAXHP));
     Clear();
     Assert.Equal((1L, 9L, 1, 10.0), (App.stage, App.floor, App.loopcnt, App.EnemyMAXHP));
+    App.stage = 5; App.isNegativeFeedBack = true;
+    Clear();
+    Assert.Equal((5L, 9L, 1, 1000.0), (App.stage, App.floor, App.loopcnt, App.EnemyMAXHP));
+    App.isNegativeFeedBack = false; App.stagedata[4][(int)App.STAGE_ELEMENT.IN_STORY_ID] = "7";
+    Clear();
+    Assert.Equal((5L, 9L, 1, "NextStagePopup"), (App.stage, App.floor, App.loopcnt, Popup));
+    Assert.False(World.Logged("Exception"));
   }
 
   [Fact]

@@ -447,9 +447,9 @@ public class GameRoot : MonoBehaviour
       {
         App.selectStoryID = 0;
       }
-      // On the last row the stage wraps to 0 and the loop count rises; the +1 below then makes
-      // it stage 1.
-      if (App.stage >= App.stagedata.GetLength(0))
+      // On the last row, when the stage advances below, it wraps to 0 and the loop count rises;
+      // the +1 below then makes it stage 1.
+      if (App.stage >= App.stagedata.GetLength(0) && inStoryID == "-" && !App.isNegativeFeedBack)
       {
         Debug.Log("Loop");
         App.stage = 0;
@@ -521,9 +521,8 @@ public class GameRoot : MonoBehaviour
       int interval = 10;
       int.TryParse(Server.GetBind("floor_interval_interstitial_cnt"), out interval);
 
-      if (interval > 0 && App.floor % interval == 0)
+      if (interval > 0 && App.floor % interval == 0 && AdManager.ins != null)
       {
-        // Unlike the clear path, AdManager.ins is not checked for null here.
         AdManager.ins.ShowInterstitial("floor_inter");
       }
     }

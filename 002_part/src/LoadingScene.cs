@@ -115,7 +115,8 @@ public class LoadingScene : MonoBehaviour
         if (splitcounter > 0)
         {
           isDownloaded = ServerManager.instance.Download(Server.APP_ROOT + "/zip/" + nowloadFile + "/" + nowloadFile + "", nowloadFile, "zip", 10f, splitcounter);
-          splitcounter--;
+          if (isDownloaded)
+            splitcounter--;
         }
         DispGage();
         yield return null;
