@@ -425,6 +425,11 @@ public class IABPopup : MonoBehaviour
 
     public void Update()
     {
+        if (InAppBillingManager.instance == null)
+        {
+            return;
+        }
+
         // Only the frame where ikinariIABMode switches from true to false, combined with a first
         // tap, leaves for the main scene.
         if (InAppBillingManager.instance.ikinariIABMode == false && oldIkinariIABMode == true && ButtonUtility.IsFirstTap())
@@ -607,6 +612,12 @@ public class IABPopup : MonoBehaviour
     public void Action_Close()
     {
         App.nowWindowObj = backupNowWindowObj;
+        // Requests still queued are released with the window.
+        foreach (var req in requestQueue)
+        {
+            req.www.Dispose();
+        }
+        requestQueue.Clear();
         Destroy(gameObject);
     }
 
