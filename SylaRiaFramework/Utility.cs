@@ -48,21 +48,6 @@ namespace SylaRiaFramework
     }
   }
 
-  public static class AES
-  {
-    const string KEY = "AES_KEY_PLACEHOLDER";
-
-    public static string EncryptRJ256(string text)
-    {
-      using (Aes aes = Aes.Create())
-      {
-        aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(KEY));
-        aes.IV = MD5.HashData(Encoding.UTF8.GetBytes(KEY));
-        return Convert.ToBase64String(aes.EncryptCbc(Encoding.UTF8.GetBytes(text), aes.IV));
-      }
-    }
-  }
-
   /// <summary>
   /// Arrays as save text: "[1,2,]", each value followed by a comma.
   /// </summary>
