@@ -147,7 +147,7 @@ public class GameRoot : MonoBehaviour
 
 
     //セーブ
-    UserDataManager.instance.Sav();
+    UserDataManager.instance.Save();
   }
 
   /// <summary>
@@ -159,7 +159,7 @@ public class GameRoot : MonoBehaviour
     //設定されていなかったら初期化
     isGameRoot = false;
     //初期データの設定
-    UserDataManager.instance.Loa();
+    UserDataManager.instance.Load();
     //もしxmlのデータがなかったら初期設定
     bool isOpening = true;
     // Only a save without the firstTimePlay key gets fresh data and the opening story.
@@ -487,7 +487,7 @@ public class GameRoot : MonoBehaviour
       }
 
       //セーブ
-      UserDataManager.instance.Sav();
+      UserDataManager.instance.Save();
     }
   }
 

@@ -386,7 +386,7 @@ public class StoryController : MonoBehaviour {
         if (stageNum <= 0) { stageNum = 1; }
 
         // Saves right away so the updated viewing count is kept even if the story is left early.
-        UserDataManager.instance.Sav();
+        UserDataManager.instance.Save();
 
         coroutine = StartCoroutine(Compile(stageNum));
     }

@@ -30,7 +30,7 @@ public class UserDataManager : MonoBehaviour {
         // half-loaded values are not written.
         if (App.isInit == true && App.isLoadingAnim == false)
         {
-            Sav();
+            Save();
             Debug.Log("お疲れさまです.");
         }
         else
@@ -41,10 +41,10 @@ public class UserDataManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Each value is stored as a string under a fixed key; Loa must read the same key names, for
+    /// Each value is stored as a string under a fixed key; Load must read the same key names, for
     /// example "spAttackMAX" for App.spAttackMax.
     /// </summary>
-    public void Sav()
+    public void Save()
     {
         User.SetData<string>("floor", "" + App.floor);
         User.SetData<string>("stage", "" + App.stage);
@@ -111,7 +111,7 @@ public class UserDataManager : MonoBehaviour {
         User.Save(false);
     }
 
-    public void Loa()
+    public void Load()
     {
 
         // User.Load must run first; every GetData below reads from the data it loads.
