@@ -10,7 +10,7 @@ public class GameRoot : MonoBehaviour
   /// <summary>
   /// Set true only after Init has waited for loading to finish; Update does nothing until then.
   /// </summary>
-  bool isGameRoot = false;
+  bool isGameStarted = false;
   //リザルト→次のステージへのボーナス(秒数)
   float timerClear = 0f;
   //ゲームオーバー後のリトライの時間
@@ -157,7 +157,7 @@ public class GameRoot : MonoBehaviour
   IEnumerator Init()
   {
     //設定されていなかったら初期化
-    isGameRoot = false;
+    isGameStarted = false;
     //初期データの設定
     UserDataManager.instance.Load();
     //もしxmlのデータがなかったら初期設定
@@ -188,7 +188,7 @@ public class GameRoot : MonoBehaviour
       yield return null;
     }
     //IDの処理が終わったらゲーム開始の判定
-    isGameRoot = true;
+    isGameStarted = true;
     //各クラスをオンに
     foreach (Transform child in transform)
     {
@@ -291,7 +291,7 @@ public class GameRoot : MonoBehaviour
     if (Application.internetReachability == NetworkReachability.NotReachable)
       return;
     //ゲームの初期化を兼ねたまたはゲーム終了していないなら処理しない
-    if (!App.isInit || App.isFinish || !isGameRoot || App.isLoadingAnim)
+    if (!App.isInit || App.isFinish || !isGameStarted || App.isLoadingAnim)
       return;
     //チュートリアル中だったら処理しない
     if (TutorialPopups())
