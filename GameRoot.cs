@@ -93,8 +93,8 @@ public class GameRoot : MonoBehaviour
     }
     // Slots 0 and 1 hold player HP and tap damage, not production speed; UpdateProdSpeed therefore
     // sums only from slot 2 up.
-    App.charaSpeed[0] = Calc.GetPlayerHP((long)App.charaNum[0]);
-    App.charaSpeed[1] = Calc.GetTapDamage((long)App.charaNum[1]);
+    App.charaSpeed[0] = Calc.GetPlayerHP(App.charaNum[0]);
+    App.charaSpeed[1] = Calc.GetTapDamage(App.charaNum[1]);
 
     App.playerHP = App.charaSpeed[0];
 
@@ -395,17 +395,17 @@ public class GameRoot : MonoBehaviour
       }
 
       //IGAWorksの処理
-      if (Server.GetBind("is_careward_cpa") == "1" && int.Parse(Server.GetBind("careward_stage")) == (int)App.stage)
+      if (Server.GetBind("is_careward_cpa") == "1" && int.Parse(Server.GetBind("careward_stage")) == App.stage)
       {
         AD_IGAWorks.instance.FirstTimeExperience("NotifyPid");
-        IDManager.instance.EndTracking(1, string.Empty + (int)App.stage);
+        IDManager.instance.EndTracking(1, string.Empty + App.stage);
       }
 
       //Tapjoyの処理
-      if (Server.GetBind("is_tapjoy_cpe") == "1" && int.Parse(Server.GetBind("tapjoy_stage_cpe")) == (int)App.stage)
+      if (Server.GetBind("is_tapjoy_cpe") == "1" && int.Parse(Server.GetBind("tapjoy_stage_cpe")) == App.stage)
       {
         TapjoyLib.instance.NotifyPid(Server.GetBind("tapjoy_stage_cpe_id"));
-        IDManager.instance.EndTracking(2, string.Empty + (int)App.stage);
+        IDManager.instance.EndTracking(2, string.Empty + App.stage);
       }
 
       //レビューポップアップの指定

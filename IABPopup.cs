@@ -122,7 +122,7 @@ public class IABPopup : MonoBehaviour
         {
             var dict = info as Dictionary<string, object>;
 
-            GameObject btn = (GameObject)Instantiate(History_Item);
+            GameObject btn = Instantiate(History_Item);
             btn.SetActive(true);
             btn.transform.SetParent(Contents_History.FindDeep("Contents_History", true).transform);
             // Each new row goes first, so the last entry in the payload ends up at the top.
@@ -348,7 +348,7 @@ public class IABPopup : MonoBehaviour
             }
 
 
-            GameObject btn = (GameObject)Instantiate(Menu_Item);
+            GameObject btn = Instantiate(Menu_Item);
             btn.SetActive(true);
             btn.transform.SetParent(Contents_Menu.FindDeep("Contents_Menu", true).transform);
             btn.name = "Bt_Item_" + no;
