@@ -55,11 +55,11 @@ public class IABConfig {
     if (dic.ContainsKey("enable_sp_autoprod")) {
       App.enableSPAutoProd = true;
       // The special auto-production character is the last entry; its count becomes 1 and its speed
-      // is rebuilt from column 2 of its row.
+      // is rebuilt from the SPEED column of its row.
       int charaINdx = App.charaNum.Length - 1;
       App.charaNum[charaINdx] = 1;
       double speed = 0.0d;
-      double.TryParse(App.chara[charaINdx][2], out speed);
+      double.TryParse(App.chara[charaINdx][(int)CHARA_CSV.SPEED], out speed);
       App.charaSpeed[charaINdx] = Calc.GetCharaDamage(charaINdx, App.charaNum[charaINdx], speed);
       App.isUpdatedCharaSpeed = false;
     }

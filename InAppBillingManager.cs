@@ -270,7 +270,7 @@ public class InAppBillingManager  : MonoBehaviour
 			int lastCharaID = App.charaNum.Length - 1;
 			App.charaNum [lastCharaID] = 1;
 			double def = 0;
-			double.TryParse (App.chara [lastCharaID] [2], out def);
+			double.TryParse (App.chara [lastCharaID] [(int)CHARA_CSV.SPEED], out def);
 			App.charaSpeed[lastCharaID] = Calc.GetCharaDamage (lastCharaID, App.charaNum [lastCharaID], def);
 			App.isUpdatedCharaSpeed = false;
 		}
@@ -278,8 +278,8 @@ public class InAppBillingManager  : MonoBehaviour
 		if (delaySPAbility) {
 			delaySPAbility = false;
 			App.enableSPAbility = true;
-			App.itemNum [4] = 1;
-			App.spAttackID = 4;
+			App.itemNum [(int)ItemKind.SPAttack] = 1;
+			App.spAttackID = (int)ItemKind.SPAttack;
 			App.spAttackTimer = 0f;
 		}
 	}
