@@ -418,7 +418,7 @@ public class IABPopup : MonoBehaviour
         Camera cam = GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Camera>();
         // Positions the camera found right after the LoadLevel call; the new scene loads at the
         // end of the frame, so this is the current scene's camera.
-        cam.transform.position = new Vector3(0 + 5520, 0 + -8300, -15);
+        cam.transform.position = new Vector3(5520, -8300, -15);
 
         gameObject.SetActive(false);
     }

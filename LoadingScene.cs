@@ -87,7 +87,7 @@ public class LoadingScene : MonoBehaviour
 
   public IEnumerator LoadProcess(string[] zipname)
   {
-    while (!(App.isInit))
+    while (!App.isInit)
       yield return null;
     GameObject root = transform.FindDeep("LoadingRoot");
     if (root == null)
@@ -114,7 +114,7 @@ public class LoadingScene : MonoBehaviour
         bool isDownloaded = false;
         if (splitcounter > 0)
         {
-          isDownloaded = ServerManager.instance.Download(Server.APP_ROOT + "/zip/" + nowloadFile + "/" + nowloadFile + "", nowloadFile, "zip", 10f, splitcounter);
+          isDownloaded = ServerManager.instance.Download(Server.APP_ROOT + "/zip/" + nowloadFile + "/" + nowloadFile, nowloadFile, "zip", 10f, splitcounter);
           if (isDownloaded)
             splitcounter--;
         }
@@ -142,8 +142,7 @@ public class LoadingScene : MonoBehaviour
         // Retries each remaining part until a request is accepted.
         while (splitcounter > 0)
         {
-          bool isDownloaded = false;
-          isDownloaded = ServerManager.instance.Download(Server.APP_ROOT + "/zip/" + nowloadFile + "/" + nowloadFile + "", nowloadFile, "zip", 10f, splitcounter);
+          bool isDownloaded = ServerManager.instance.Download(Server.APP_ROOT + "/zip/" + nowloadFile + "/" + nowloadFile, nowloadFile, "zip", 10f, splitcounter);
           DispGage();
           yield return null;
 

@@ -188,9 +188,7 @@ public class StoryController : MonoBehaviour {
         if (a.Length >= 3)
         { float.TryParse(a[2], out z); }
 
-        Vector3 vect = new Vector3(x, y, z);
-
-        return vect;
+        return new Vector3(x, y, z);
     }
 
     private Quaternion StringToQuaternion(string str)
@@ -210,9 +208,7 @@ public class StoryController : MonoBehaviour {
         if (a.Length >= 4)
         { float.TryParse(a[3], out w); }
 
-        Quaternion qt = new Quaternion(x, y, z, w);
-
-        return qt;
+        return new Quaternion(x, y, z, w);
     }
 
     private Color StringToColor(string str)
@@ -232,9 +228,7 @@ public class StoryController : MonoBehaviour {
         if (a.Length >= 4)
         { float.TryParse(a[3], out a1); }
 
-        Color col = new Color(r, g, b, a1);
-
-        return col;
+        return new Color(r, g, b, a1);
     }
     /// <summary>
     /// [image]
