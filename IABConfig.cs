@@ -56,11 +56,11 @@ public class IABConfig {
       App.enableSPAutoProd = true;
       // The special auto-production character is the last entry; its count becomes 1 and its speed
       // is rebuilt from the SPEED column of its row.
-      int charaINdx = App.charaNum.Length - 1;
-      App.charaNum[charaINdx] = 1;
+      int charaIndex = App.charaNum.Length - 1;
+      App.charaNum[charaIndex] = 1;
       double speed = 0.0d;
-      double.TryParse(App.chara[charaINdx][(int)CHARA_CSV.SPEED], out speed);
-      App.charaSpeed[charaINdx] = Calc.GetCharaDamage(charaINdx, App.charaNum[charaINdx], speed);
+      double.TryParse(App.chara[charaIndex][(int)CHARA_CSV.SPEED], out speed);
+      App.charaSpeed[charaIndex] = Calc.GetCharaDamage(charaIndex, App.charaNum[charaIndex], speed);
       App.isUpdatedCharaSpeed = false;
     }
     if (dic.ContainsKey("enable_sp_ability")) {

@@ -263,16 +263,16 @@ public class IABPopup : MonoBehaviour
         Bt_History.SetActive(config["enable_bt_history"] == "1");
         Bt_Restore.SetActive(config["enable_bt_restore"] == "1");
         Bt_UsageStatus.SetActive(config["enable_bt_usage_status"] == "1");
-        var text2 = Bt_Menu.FindDeep("Text", false).GetComponent<Text>();
-        text2.text = config["ui_bt_menu_text"];
-        text2 = Bt_UsageStatus.FindDeep("Text", false).GetComponent<Text>();
-        text2.text = config["ui_bt_usage_status_text"];
-        text2 = Bt_History.FindDeep("Text", false).GetComponent<Text>();
-        text2.text = config["ui_bt_history_text"];
-        text2 = Bt_Restore.FindDeep("Text", false).GetComponent<Text>();
-        text2.text = config["ui_bt_restore_text"];
-        text2 = Bt_Disp_1.FindDeep("Text", false).GetComponent<Text>();
-        text2.text = config["ui_bt_disp1_text"];
+        var buttonText = Bt_Menu.FindDeep("Text", false).GetComponent<Text>();
+        buttonText.text = config["ui_bt_menu_text"];
+        buttonText = Bt_UsageStatus.FindDeep("Text", false).GetComponent<Text>();
+        buttonText.text = config["ui_bt_usage_status_text"];
+        buttonText = Bt_History.FindDeep("Text", false).GetComponent<Text>();
+        buttonText.text = config["ui_bt_history_text"];
+        buttonText = Bt_Restore.FindDeep("Text", false).GetComponent<Text>();
+        buttonText.text = config["ui_bt_restore_text"];
+        buttonText = Bt_Disp_1.FindDeep("Text", false).GetComponent<Text>();
+        buttonText.text = config["ui_bt_disp1_text"];
 
         Menu_Item.SetActive(false);
         History_Item.SetActive(false);
@@ -282,8 +282,8 @@ public class IABPopup : MonoBehaviour
             if (config["show_bt_next_in_title"] == "1")
             {
                 Bt_Next.SetActive(true);
-                var text3 = Bt_Next.FindDeep("Text", false).GetComponent<Text>();
-                text3.text = config["ui_bt_next_in_title_text"];
+                var nextText = Bt_Next.FindDeep("Text", false).GetComponent<Text>();
+                nextText.text = config["ui_bt_next_in_title_text"];
             }
             else
             {
@@ -603,10 +603,10 @@ public class IABPopup : MonoBehaviour
         itemAnnotation.text = config["buy_annotation"];
         // The buy button takes the row's name so a later Action_Buy resolves the same item.
         Bt_SelectPopup.name = ButtonUtility.GetParentObj(message).name;
-        Text text2 = SelectPopup.FindDeep("Text_Buy", false).GetComponent<Text>();
-        text2.text = config["ui_bt_buy_text"];
-        Text text3 = SelectPopup.FindDeep("Text_Rule", false).GetComponent<Text>();
-        text3.text = config["ui_bt_rule_text"];
+        Text buyText = SelectPopup.FindDeep("Text_Buy", false).GetComponent<Text>();
+        buyText.text = config["ui_bt_buy_text"];
+        Text ruleText = SelectPopup.FindDeep("Text_Rule", false).GetComponent<Text>();
+        ruleText.text = config["ui_bt_rule_text"];
     }
 
     public void Action_Close()

@@ -269,9 +269,9 @@ public class InAppBillingManager  : MonoBehaviour
 			App.enableSPAutoProd = true;
 			int lastCharaID = App.charaNum.Length - 1;
 			App.charaNum [lastCharaID] = 1;
-			double def = 0;
-			double.TryParse (App.chara [lastCharaID] [(int)CHARA_CSV.SPEED], out def);
-			App.charaSpeed[lastCharaID] = Calc.GetCharaDamage (lastCharaID, App.charaNum [lastCharaID], def);
+			double speed = 0;
+			double.TryParse (App.chara [lastCharaID] [(int)CHARA_CSV.SPEED], out speed);
+			App.charaSpeed[lastCharaID] = Calc.GetCharaDamage (lastCharaID, App.charaNum [lastCharaID], speed);
 			App.isUpdatedCharaSpeed = false;
 		}
 

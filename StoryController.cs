@@ -218,7 +218,7 @@ public class StoryController : MonoBehaviour {
 
         string[] a = str.Split(",".ToCharArray()[0]);
 
-        float r = 0, g = 0, b = 0, a1 = 1;
+        float r = 0, g = 0, b = 0, alpha = 1;
         if (a.Length >= 1)
         { float.TryParse(a[0], out r); }
         if (a.Length >= 2)
@@ -226,9 +226,9 @@ public class StoryController : MonoBehaviour {
         if (a.Length >= 3)
         { float.TryParse(a[2], out b); }
         if (a.Length >= 4)
-        { float.TryParse(a[3], out a1); }
+        { float.TryParse(a[3], out alpha); }
 
-        return new Color(r, g, b, a1);
+        return new Color(r, g, b, alpha);
     }
     /// <summary>
     /// [image]

@@ -14,38 +14,38 @@ namespace GoogleMobileAds.iOS
         /// </summary>
         public static IntPtr BuildAdRequest(AdRequest request)
         {
-            IntPtr intPtr = Externs.GADUCreateRequest();
-            foreach (string current in request.Keywords)
+            IntPtr requestPtr = Externs.GADUCreateRequest();
+            foreach (string keyword in request.Keywords)
             {
-                Externs.GADUAddKeyword(intPtr, current);
+                Externs.GADUAddKeyword(requestPtr, keyword);
             }
-            foreach (string current2 in request.TestDevices)
+            foreach (string testDevice in request.TestDevices)
             {
-                Externs.GADUAddTestDevice(intPtr, current2);
+                Externs.GADUAddTestDevice(requestPtr, testDevice);
             }
             // Optional fields are sent only when set, so unset ones keep the native defaults.
             if (request.Birthday.HasValue)
             {
                 // The native call takes year, month and day as separate ints, so the time of day
                 // is dropped.
-                DateTime value = request.Birthday.GetValueOrDefault();
-                Externs.GADUSetBirthday(intPtr, value.Year, value.Month, value.Day);
+                DateTime birthday = request.Birthday.GetValueOrDefault();
+                Externs.GADUSetBirthday(requestPtr, birthday.Year, birthday.Month, birthday.Day);
             }
             if (request.Gender.HasValue)
             {
-                Externs.GADUSetGender(intPtr, (int)request.Gender.GetValueOrDefault());
+                Externs.GADUSetGender(requestPtr, (int)request.Gender.GetValueOrDefault());
             }
             if (request.TagForChildDirectedTreatment.HasValue)
             {
-                Externs.GADUTagForChildDirectedTreatment(intPtr, request.TagForChildDirectedTreatment.GetValueOrDefault());
+                Externs.GADUTagForChildDirectedTreatment(requestPtr, request.TagForChildDirectedTreatment.GetValueOrDefault());
             }
-            foreach (var current3 in request.Extras)
+            foreach (var extra in request.Extras)
             {
-                Externs.GADUSetExtra(intPtr, current3.Key, current3.Value);
+                Externs.GADUSetExtra(requestPtr, extra.Key, extra.Value);
             }
             // The agent string is fixed and is sent on every request, whatever the request holds.
-            Externs.GADUSetRequestAgent(intPtr, "unity-3.0.3");
-            return intPtr;
+            Externs.GADUSetRequestAgent(requestPtr, "unity-3.0.3");
+            return requestPtr;
         }
     }
 }
