@@ -7,9 +7,6 @@ public class PopupAnim : MonoBehaviour {
 
   private Animator animator;
 
-  public PopupAnim() {
-  }
-
   void Start () {
     this.animator = this.GetComponent<Animator>();
   }

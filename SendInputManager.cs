@@ -7,9 +7,6 @@ public class SendInputManager : MonoBehaviour {
   public bool isParam;
   public int p;
 
-  public SendInputManager () {
-  }
-
   /// <summary>
   /// Precedence: no param means a plain call, a non-empty string is sent as a string, otherwise the
   /// int p is sent.

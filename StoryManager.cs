@@ -4,9 +4,6 @@ public class StoryManager : MonoBehaviour {
 
   private int page;
 
-  public StoryManager () {
-  }
-
   void Start () {
     SylaRiaFramework.App.storyPage = 0;
     this.page = 0;

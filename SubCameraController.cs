@@ -4,9 +4,6 @@ public class SubCameraController : MonoBehaviour {
 
   public GameObject mainCamera;
 
-  public SubCameraController () {
-  }
-  
   void Start () {
   }
   

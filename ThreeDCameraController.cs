@@ -4,9 +4,6 @@ public class ThreeDCameraController : MonoBehaviour {
   
   private Camera cam;
 
-  public ThreeDCameraController () {
-  }
-  
   void Start () {
     this.cam = this.GetComponent<Camera>();
   }

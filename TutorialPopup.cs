@@ -2,9 +2,6 @@ using UnityEngine;
 
 public class TutorialPopup : MonoBehaviour {
 
-  public TutorialPopup () {
-  }
-
   public void OnClose() {
     Debug.Log("bt_close ");
     // A stored value of 1 triggers a single screenshot, then moves to 2 so later closes skip it.

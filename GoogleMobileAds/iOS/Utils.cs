@@ -5,10 +5,6 @@ namespace GoogleMobileAds.iOS
 {
     internal class Utils
     {
-        public Utils()
-        {
-        }
-
         /// <summary>
         /// Returns the native request handle that every call below writes into.
         /// </summary>
