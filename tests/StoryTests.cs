@@ -34,7 +34,7 @@ public class StoryTests
     World.Until(() => !App.isTutorialPopupAnim && App.naviID == 0);
   }
 
-  // Job 1+2: the opening story types, skips, waits on [l], runs its commands and ends through MainController's taps.
+  // The opening story types, skips, waits on [l], runs its commands and ends through MainController's taps.
   [Fact]
   public void OpeningStoryPlaysThroughTaps()
   {
@@ -57,7 +57,7 @@ public class StoryTests
     Assert.False(App.isMesBoxClick);
   }
 
-  // Job 1: no script ends at once, id 0 plays stage1, 6 leads to 7, a download error falls back to the bundled copy.
+  // No script ends at once, id 0 plays stage1, 6 leads to 7, a download error falls back to the bundled copy.
   [Fact]
   public void StoryChoiceAndFallbacks()
   {
@@ -80,7 +80,7 @@ public class StoryTests
     World.Until(() => Line.StartsWith("(bundled) Hero wakes"));
   }
 
-  // Job 1: [image] makes and then updates a named image, a bad key shows nothing, [wait]|s holds the next line.
+  // [image] makes and then updates a named image, a bad key shows nothing, [wait]|s holds the next line.
   [Fact]
   public void ImageCommandsAndWait()
   {
@@ -108,7 +108,7 @@ public class StoryTests
     finally { Environment.SetEnvironmentVariable("GAME_RESOURCES", null); }
   }
 
-  // Job 3: passing StoryPageMAX ends the story animation and the camera goes back.
+  // Passing StoryPageMAX ends the story animation and the camera goes back.
   [Fact]
   public void StoryManagerEndsPastLastPage()
   {
@@ -127,7 +127,7 @@ public class StoryTests
     Assert.True(Ended);
   }
 
-  // Jobs 4+5: each tutorial pages through its popups once, NaviPopup's buttons start 1 and 2, the game waits meanwhile.
+  // Each tutorial pages through its popups once, NaviPopup's buttons start 1 and 2, the game waits meanwhile.
   [Fact]
   public void TutorialsPageThroughOnce()
   {
@@ -160,7 +160,7 @@ public class StoryTests
       Assert.True(App.isTutorial[(int)g], g.ToString());
   }
 
-  // Job 5: the images follow the language and admode_wall "0" hides Button_2.
+  // The images follow the language and admode_wall "0" hides Button_2.
   [Fact]
   public void NaviPopupForLanguageAndWall()
   {
@@ -175,7 +175,7 @@ public class StoryTests
     Assert.Null(GameObject.Find("NaviPopup(Clone)/Button_2"));
   }
 
-  // Job 6: closing takes the one-time screenshot and ends a playing story.
+  // Closing takes the one-time screenshot and ends a playing story.
   [Fact]
   public void TutorialPopupCloseShotAndStoryEnd()
   {
@@ -193,7 +193,7 @@ public class StoryTests
     Assert.False(File.Exists(Shot));
   }
 
-  // Job 7: NotBuyAnim plays the NotBuy state.
+  // NotBuyAnim plays the NotBuy state.
   [Fact]
   public void PopupAnimPlaysNotBuy()
   {
